@@ -55,13 +55,12 @@ namespace Aldario.Common.XmlUtilities
                 {
                     xsSubmit.Serialize(sww, obj, ns);
                     string xml = sb.ToString();
-                    // Assumes the serializer wrote an XML declaration ending in "?>" followed by
-                    // CRLF. If "<?" is at index 0 and "?>\r\n" at index 36, 40 characters are
-                    // removed, which takes out the declaration and its line break.
+                    // Removes the XML declaration up to and including its "?>", then the line
+                    // break after it, which is the platform's newline (CRLF or LF).
                     var xmlStartIndex = xml.IndexOf("<?");
-                    var startRemove = xml.IndexOf("?>\r\n");
+                    var startRemove = xml.IndexOf("?>");
                     int endIndex = startRemove - xmlStartIndex;
-                    xml = xml.Remove(xmlStartIndex, endIndex + 4);
+                    xml = xml.Remove(xmlStartIndex, endIndex + 2).TrimStart('\r', '\n');
                     return xml;
                 }
             }
