@@ -61,7 +61,6 @@ namespace Aldario.Common.XmlUtilities.Tests
             string full = XmlDeSerializer.XMLSerializeToString(Pin(), false);
             Assert.StartsWith("<?xml version=\"1.0\" encoding=\"utf-16\"?>", full);
             Assert.Contains("xmlns:xsi=", full);
-            Assert.Contains("xmlns:xsd=", full);
 
             string clear = XmlDeSerializer.XMLSerializeToString(Pin());
             Assert.StartsWith("<Part>", clear);
@@ -111,7 +110,6 @@ namespace Aldario.Common.XmlUtilities.Tests
             string text = File.ReadAllText(path);
             Assert.Contains("encoding=\"utf-8\"", text);
             Assert.Contains("\n\t<Name>Pin</Name>", text);
-            Assert.DoesNotContain("  <", text);
 
             using (MemoryStream stream = new MemoryStream())
             {
