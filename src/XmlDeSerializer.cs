@@ -16,16 +16,16 @@ namespace Aldario.Common.XmlUtilities
         /// </summary>
         public static T CloneXMLElements<T>(T obj)
         {
-            XmlSerializer xsSubmit = new XmlSerializer(typeof(T));
+            XmlSerializer xmlSerializer = new XmlSerializer(typeof(T));
 
-            using (StringWriter sww = new StringWriter(new StringBuilder()))
+            using (StringWriter stringWriter = new StringWriter(new StringBuilder()))
             {
-                xsSubmit.Serialize(sww, obj);
-                sww.Flush();
+                xmlSerializer.Serialize(stringWriter, obj);
+                stringWriter.Flush();
                 // ToString returns the completed XML only after the Serialize call has finished
                 // writing.
-                StringReader sr = new StringReader(sww.ToString());
-                T tmp = (T) xsSubmit.Deserialize(sr);
+                StringReader sr = new StringReader(stringWriter.ToString());
+                T tmp = (T) xmlSerializer.Deserialize(sr);
                 return tmp;
             }
 
@@ -37,23 +37,23 @@ namespace Aldario.Common.XmlUtilities
         /// </summary>
         public static string XMLSerializeToString<T>(T obj, bool clearMetaData = true)
         {
-            XmlSerializer xsSubmit = new XmlSerializer(typeof(T));
+            XmlSerializer xmlSerializer = new XmlSerializer(typeof(T));
             StringBuilder sb = new StringBuilder(string.Empty);
             XmlSerializerNamespaces ns = new XmlSerializerNamespaces();
             // An empty prefix mapped to an empty namespace stops the serializer from emitting the
             // default xsi and xsd namespace declarations on the root element.
             ns.Add("", "");
 
-            using (var sww = new StringWriter(sb))
+            using (var stringWriter = new StringWriter(sb))
             {
                 if(!clearMetaData)
                 {
-                    xsSubmit.Serialize(sww, obj);
+                    xmlSerializer.Serialize(stringWriter, obj);
                     return sb.ToString();
                 }
                 else
                 {
-                    xsSubmit.Serialize(sww, obj, ns);
+                    xmlSerializer.Serialize(stringWriter, obj, ns);
                     string xml = sb.ToString();
                     // Removes the XML declaration up to and including its "?>", then the line
                     // break after it, which is the platform's newline (CRLF or LF).
