@@ -57,10 +57,9 @@ namespace Aldario.Common.XmlUtilities
                     string xml = sb.ToString();
                     // Removes the XML declaration up to and including its "?>", then the line
                     // break after it, which is the platform's newline (CRLF or LF).
-                    var xmlStartIndex = xml.IndexOf("<?");
-                    var startRemove = xml.IndexOf("?>");
-                    int endIndex = startRemove - xmlStartIndex;
-                    xml = xml.Remove(xmlStartIndex, endIndex + 2).TrimStart('\r', '\n');
+                    var declarationStart = xml.IndexOf("<?");
+                    var declarationEnd = xml.IndexOf("?>");
+                    xml = xml.Remove(declarationStart, declarationEnd - declarationStart + 2).TrimStart('\r', '\n');
                     return xml;
                 }
             }
