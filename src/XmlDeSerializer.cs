@@ -25,8 +25,7 @@ namespace Aldario.Common.XmlUtilities
                 // ToString returns the completed XML only after the Serialize call has finished
                 // writing.
                 StringReader sr = new StringReader(stringWriter.ToString());
-                T tmp = (T) xmlSerializer.Deserialize(sr);
-                return tmp;
+                return (T)xmlSerializer.Deserialize(sr);
             }
 
         }
