@@ -202,7 +202,7 @@ namespace Aldario.Common.XmlUtilities
 
             // Reading stops at the closing tag of the dictionary element, and that closing tag is
             // consumed after the loop. If a key appears twice, Add throws.
-            while (reader.NodeType != System.Xml.XmlNodeType.EndElement)
+            while (reader.NodeType != XmlNodeType.EndElement)
             {
                 reader.ReadStartElement("item");
 
